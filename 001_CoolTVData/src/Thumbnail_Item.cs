@@ -1,0 +1,9 @@
+namespace CoolTVData
+{
+    /// <summary>
+    /// Empty placeholder type with no members.
+    /// </summary>
+    public class Thumbnail_Item
+    {
+    }
+}

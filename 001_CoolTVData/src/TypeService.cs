@@ -1,0 +1,334 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using System.Json;
+
+namespace CoolTVData
+{
+  /// <summary>
+  /// Fetches paged lists of action, area, content and quality types; every call starts its own
+  /// request and answers through the matching completion event.
+  /// </summary>
+  public class TypeService
+  {
+    #region QueryActionType
+    private EventHandler<GetListEventArgs<ActionType>> mGetActionTypesCompleted;
+    /// <summary>
+    /// pageNo starts at 1 by default and pageSize defaults to 30; neither is range-checked before
+    /// being sent.
+    /// </summary>
+    public void GetActionTypes(int pageNo = 1, int pageSize = 30)
+    {
+      RequestAgent request = new RequestAgent();
+      request.RequestCompleted += (obj, arg) =>
+      {
+        // With no subscriber the reply is discarded, so subscribe before calling.
+        if (mGetActionTypesCompleted == null)
+        {
+          return;
+        }
+
+        if (arg.Status == RequestResultStatus.Succeed)
+        {
+          mGetActionTypesCompleted(this, GetActionTypeResult(arg));
+        }
+        else
+        {
+          // A failed request raises the event with null args rather than an empty list, so
+          // handlers must check for null.
+          mGetActionTypesCompleted(this, null);
+        }
+      };
+      // Placeholders are page number, page size, then host, so argument order matters when editing
+      // the format.
+      string address = string.Format("{2}/gaea/api/action_types?page_no={0}&page_size={1}", pageNo, pageSize, HostHelper.HOST);
+      request.Request(address, "GET");
+    }
+    /// <summary>
+    /// Add and remove swap the handler field in a compare-and-swap loop, retrying until no other
+    /// thread changed it in between.
+    /// </summary>
+    public event EventHandler<GetListEventArgs<ActionType>> GetActionTypesCompleted
+    {
+      add
+      {
+        EventHandler<GetListEventArgs<ActionType>> handler = this.mGetActionTypesCompleted;
+        EventHandler<GetListEventArgs<ActionType>> comparand;
+        do
+        {
+          comparand = handler;
+          EventHandler<GetListEventArgs<ActionType>> value2 = (EventHandler<GetListEventArgs<ActionType>>)Delegate.Combine(comparand, value);
+          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<ActionType>>>(ref this.mGetActionTypesCompleted, value2, comparand);
+        }
+        while (handler != comparand);
+      }
+      remove
+      {
+        EventHandler<GetListEventArgs<ActionType>> handler = this.mGetActionTypesCompleted;
+        EventHandler<GetListEventArgs<ActionType>> comparand;
+        do
+        {
+          comparand = handler;
+          EventHandler<GetListEventArgs<ActionType>> value2 = (EventHandler<GetListEventArgs<ActionType>>)Delegate.Remove(comparand, value);
+          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<ActionType>>>(ref this.mGetActionTypesCompleted, value2, comparand);
+        }
+        while (handler != comparand);
+      }
+    }
+    private static GetListEventArgs<ActionType> GetActionTypeResult(RequestCompletedEventArgs arg)
+    {
+      // Assumes an object reply holding paging fields and an items array; a missing items key or
+      // non-object reply throws here or below.
+      JsonObject json = arg.Result as JsonObject;
+      PageInfo pageInfo = ServiceHelper.GetPageInfo(json);
+      List<ActionType> types = new List<ActionType>();
+
+      foreach (JsonObject item in json["items"])
+      {
+        ActionType info = new ActionType();
+        // Every item must have id, name, isActive and alias of the cast types, or the explicit
+        // casts throw and no list is returned.
+        info.Id = (int)item["id"];
+        info.Name = (string)item["name"];
+        info.IsActive = (bool)item["isActive"];
+        info.Alias = (string)item["alias"];
+        types.Add(info);
+      }
+
+      // Status, error, message and request id are copied individually; the content and quality
+      // versions pass arg whole instead.
+      return new GetListEventArgs<ActionType>(pageInfo, types, arg.Status, arg.Error, arg.Message, arg.ReqId);
+    }
+    #endregion QueryActionType
+
+    #region QueryAreaType
+    private EventHandler<GetListEventArgs<AreaType>> mGetAreaTypesCompleted;
+    /// <summary>
+    /// Same paging defaults and null-on-failure contract as GetActionTypes.
+    /// </summary>
+    public void GetAreaTypes(int pageNo = 1, int pageSize = 30)
+    {
+      RequestAgent request = new RequestAgent();
+      request.RequestCompleted += (obj, arg) =>
+      {
+        if (mGetAreaTypesCompleted == null)
+        {
+          return;
+        }
+
+        if (arg.Status == RequestResultStatus.Succeed)
+        {
+          mGetAreaTypesCompleted(this, GetAreaTypeResult(arg));
+        }
+        else
+        {
+          mGetAreaTypesCompleted(this, null);
+        }
+      };
+      string address = string.Format("{2}/gaea/api/area_types?page_no={0}&page_size={1}", pageNo, pageSize, HostHelper.HOST);
+      request.Request(address, "GET");
+    }
+    public event EventHandler<GetListEventArgs<AreaType>> GetAreaTypesCompleted
+    {
+      add
+      {
+        EventHandler<GetListEventArgs<AreaType>> handler = this.mGetAreaTypesCompleted;
+        EventHandler<GetListEventArgs<AreaType>> comparand;
+        do
+        {
+          comparand = handler;
+          EventHandler<GetListEventArgs<AreaType>> value2 = (EventHandler<GetListEventArgs<AreaType>>)Delegate.Combine(comparand, value);
+          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<AreaType>>>(ref this.mGetAreaTypesCompleted, value2, comparand);
+        }
+        while (handler != comparand);
+      }
+      remove
+      {
+        EventHandler<GetListEventArgs<AreaType>> handler = this.mGetAreaTypesCompleted;
+        EventHandler<GetListEventArgs<AreaType>> comparand;
+        do
+        {
+          comparand = handler;
+          EventHandler<GetListEventArgs<AreaType>> value2 = (EventHandler<GetListEventArgs<AreaType>>)Delegate.Remove(comparand, value);
+          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<AreaType>>>(ref this.mGetAreaTypesCompleted, value2, comparand);
+        }
+        while (handler != comparand);
+      }
+    }
+    private static GetListEventArgs<AreaType> GetAreaTypeResult(RequestCompletedEventArgs arg)
+    {
+      // Parses the same page and item shape as action types.
+      JsonObject json = arg.Result as JsonObject;
+      PageInfo pageInfo = ServiceHelper.GetPageInfo(json);
+      List<AreaType> types = new List<AreaType>();
+
+      foreach (JsonObject item in json["items"])
+      {
+        AreaType info = new AreaType();
+        info.Id = (int)item["id"];
+        info.Name = (string)item["name"];
+        info.IsActive = (bool)item["isActive"];
+        info.Alias = (string)item["alias"];
+        types.Add(info);
+      }
+
+      return new GetListEventArgs<AreaType>(pageInfo, types, arg.Status, arg.Error, arg.Message, arg.ReqId);
+    }
+    #endregion QueryAreaType
+
+    #region QueryContentType
+    private EventHandler<GetListEventArgs<ContentType>> mGetContentTypesCompleted;
+    /// <summary>
+    /// Same paging defaults and null-on-failure contract as the other type queries.
+    /// </summary>
+    public void GetContentTypes(int pageNo = 1, int pageSize = 30)
+    {
+      RequestAgent request = new RequestAgent();
+      request.RequestCompleted += (obj, arg) =>
+      {
+        if (mGetContentTypesCompleted == null)
+        {
+          return;
+        }
+
+        if (arg.Status == RequestResultStatus.Succeed)
+        {
+          mGetContentTypesCompleted(this, GetContentTypesResult(arg));
+        }
+        else
+        {
+          mGetContentTypesCompleted(this, null);
+        }
+      };
+      string address = string.Format("{2}/gaea/api/content_types?page_no={0}&page_size={1}", pageNo, pageSize, HostHelper.HOST);
+      request.Request(address, "GET");
+    }
+    public event EventHandler<GetListEventArgs<ContentType>> GetContentTypesCompleted
+    {
+      add
+      {
+        EventHandler<GetListEventArgs<ContentType>> handler = this.mGetContentTypesCompleted;
+        EventHandler<GetListEventArgs<ContentType>> comparand;
+        do
+        {
+          comparand = handler;
+          var value2 = (EventHandler<GetListEventArgs<ContentType>>)Delegate.Combine(comparand, value);
+          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<ContentType>>>(ref this.mGetContentTypesCompleted, value2, comparand);
+        }
+        while (handler != comparand);
+      }
+      remove
+      {
+        EventHandler<GetListEventArgs<ContentType>> handler = this.mGetContentTypesCompleted;
+        EventHandler<GetListEventArgs<ContentType>> comparand;
+        do
+        {
+          comparand = handler;
+          var value2 = (EventHandler<GetListEventArgs<ContentType>>)Delegate.Remove(comparand, value);
+          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<ContentType>>>(ref this.mGetContentTypesCompleted, value2, comparand);
+        }
+        while (handler != comparand);
+      }
+    }
+    private static GetListEventArgs<ContentType> GetContentTypesResult(RequestCompletedEventArgs arg)
+    {
+      // Items must carry id, name, isActive and alias; a missing or wrongly typed field throws
+      // during the cast.
+      JsonObject json = arg.Result as JsonObject;
+      PageInfo pageInfo = ServiceHelper.GetPageInfo(json);
+      List<ContentType> types = new List<ContentType>();
+
+      foreach (JsonObject item in json["items"])
+      {
+        ContentType info = new ContentType();
+        info.Id = (int)item["id"];
+        info.Name = (string)item["name"];
+        info.IsActive = (bool)item["isActive"];
+        info.Alias = (string)item["alias"];
+        types.Add(info);
+      }
+
+      return new GetListEventArgs<ContentType>(pageInfo, types, arg);
+    }
+    #endregion QueryContentType
+
+    #region QueryQualityType
+    private EventHandler<GetListEventArgs<QualityType>> mGetQualityTypesCompleted;
+    /// <summary>
+    /// Same paging defaults and null-on-failure contract as the other type queries.
+    /// </summary>
+    public void GetQualityTypes(int pageNo = 1, int pageSize = 30)
+    {
+      RequestAgent request = new RequestAgent();
+      request.RequestCompleted += (obj, arg) =>
+      {
+        if (mGetQualityTypesCompleted == null)
+        {
+          return;
+        }
+
+        if (arg.Status == RequestResultStatus.Succeed)
+        {
+          mGetQualityTypesCompleted(this, GetQualityTypesResult(arg));
+        }
+        else
+        {
+          mGetQualityTypesCompleted(this, null);
+        }
+      };
+      string address = string.Format("{2}/gaea/api/quality_types?page_no={0}&page_size={1}", pageNo, pageSize, HostHelper.HOST);
+      request.Request(address, "GET");
+    }
+    public event EventHandler<GetListEventArgs<QualityType>> GetQualityTypesCompleted
+    {
+      add
+      {
+        EventHandler<GetListEventArgs<QualityType>> handler = this.mGetQualityTypesCompleted;
+        EventHandler<GetListEventArgs<QualityType>> comparand;
+        do
+        {
+          comparand = handler;
+          EventHandler<GetListEventArgs<QualityType>> value2 = (EventHandler<GetListEventArgs<QualityType>>)Delegate.Combine(comparand, value);
+          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<QualityType>>>(ref this.mGetQualityTypesCompleted, value2, comparand);
+        }
+        while (handler != comparand);
+      }
+      remove
+      {
+        EventHandler<GetListEventArgs<QualityType>> handler = this.mGetQualityTypesCompleted;
+        EventHandler<GetListEventArgs<QualityType>> comparand;
+        do
+        {
+          comparand = handler;
+          EventHandler<GetListEventArgs<QualityType>> value2 = (EventHandler<GetListEventArgs<QualityType>>)Delegate.Remove(comparand, value);
+          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<QualityType>>>(ref this.mGetQualityTypesCompleted, value2, comparand);
+        }
+        while (handler != comparand);
+      }
+    }
+    private static GetListEventArgs<QualityType> GetQualityTypesResult(RequestCompletedEventArgs arg)
+    {
+      // Parses the same page and item shape as the other type lists.
+      JsonObject json = arg.Result as JsonObject;
+      PageInfo pageInfo = ServiceHelper.GetPageInfo(json);
+      List<QualityType> types = new List<QualityType>();
+
+      foreach (JsonObject item in json["items"])
+      {
+        QualityType info = new QualityType();
+        info.Id = (int)item["id"];
+        info.Name = (string)item["name"];
+        info.IsActive = (bool)item["isActive"];
+        info.Alias = (string)item["alias"];
+        types.Add(info);
+      }
+
+      return new GetListEventArgs<QualityType>(pageInfo, types, arg);
+    }
+    #endregion QueryQualityType
+  }
+}
