@@ -26,7 +26,14 @@ namespace Update.Relation
         /// <summary>
         /// 可选：自动升级或者强制升级由客户决定升级
         /// </summary>
-        UserChoice = 5
+        UserChoice = 5,
+        // The updater's names for the same six modes.
+        AllAuto = Automatic,
+        ShowInformation = Background,
+        DownloadBackgroup = Forced,
+        AutoCheckAndManualInstall = Silence,
+        AutoCheckAndInstall = AlwaysRemaind,
+        ManualDownload = UserChoice
     }
 
     public enum FileType
