@@ -10,6 +10,7 @@ namespace CoolTVData
         public static string HOST
         {
             get { return HostHelper.host; }
+            set { HostHelper.host = value; }
         }
 
         public static bool IsLock { get; set; }

@@ -326,5 +326,62 @@ namespace CoolTVData
       return new GetListEventArgs<QualityType>(pageInfo, types, arg);
     }
     #endregion QueryQualityType
+
+    #region QueryBrowserType and QueryOSType
+    public event EventHandler<GetListEventArgs<BrowserType>> GetBrowserTypesCompleted;
+    /// <summary>
+    /// On success fills EnvironmentHelper.BrowserTypes, whether or not anyone subscribed.
+    /// </summary>
+    public void GetBrowserTypes(int pageNo = 1, int pageSize = 30)
+    {
+      GetTypes("browser_types", pageNo, pageSize,
+        item => new BrowserType { Id = (int)item["id"], Name = (string)item["name"], IsActive = (bool)item["isActive"], Alias = (string)item["alias"] },
+        list => EnvironmentHelper.BrowserTypes = list,
+        () => GetBrowserTypesCompleted);
+    }
+
+    public event EventHandler<GetListEventArgs<OSType>> GetOSTypesCompleted;
+    /// <summary>
+    /// On success fills EnvironmentHelper.OSTypes, whether or not anyone subscribed.
+    /// </summary>
+    public void GetOSTypes(int pageNo = 1, int pageSize = 30)
+    {
+      GetTypes("os_types", pageNo, pageSize,
+        item => new OSType { Id = (int)item["id"], Name = (string)item["name"], IsActive = (bool)item["isActive"], Alias = (string)item["alias"] },
+        list => EnvironmentHelper.OSTypes = list,
+        () => GetOSTypesCompleted);
+    }
+
+    /// <summary>
+    /// Requests one type list, keeps it with store, then raises the event that completed gives, with
+    /// null args on failure.
+    /// </summary>
+    private void GetTypes<T>(string name, int pageNo, int pageSize, Func<JsonObject, T> create, Action<List<T>> store, Func<EventHandler<GetListEventArgs<T>>> completed)
+    {
+      RequestAgent request = new RequestAgent();
+      request.RequestCompleted += (obj, arg) =>
+      {
+        GetListEventArgs<T> result = null;
+        if (arg.Status == RequestResultStatus.Succeed)
+        {
+          JsonObject json = arg.Result as JsonObject;
+          List<T> types = new List<T>();
+          foreach (JsonObject item in json["items"])
+          {
+            types.Add(create(item));
+          }
+          store(types);
+          result = new GetListEventArgs<T>(ServiceHelper.GetPageInfo(json), types, arg);
+        }
+        EventHandler<GetListEventArgs<T>> handler = completed();
+        if (handler != null)
+        {
+          handler(this, result);
+        }
+      };
+      string address = string.Format("{2}/gaea/api/{3}?page_no={0}&page_size={1}", pageNo, pageSize, HostHelper.HOST, name);
+      request.Request(address, "GET");
+    }
+    #endregion QueryBrowserType and QueryOSType
   }
 }
