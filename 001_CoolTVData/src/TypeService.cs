@@ -6,7 +6,7 @@ using System.Json;
 namespace CoolTVData
 {
   /// <summary>
-  /// Fetches paged lists of action, area, content and quality types; every call starts its own
+  /// Fetches paged lists of action, area, content, quality, browser and OS types; every call starts its own
   /// request and answers through the matching completion event.
   /// </summary>
   public class TypeService

@@ -182,10 +182,10 @@ namespace GaeaServer
         {
             string[] keys = orderBy == null ? new string[0] : orderBy.Split(',').Select(k => k.Trim()).ToArray();
             IEnumerable<JsonObject> sorted = items;
+            Comparer<JsonValue> comparer = Comparer<JsonValue>.Create(Compare);
             foreach (string key in keys.Reverse())
             {
                 string field = CamelCase(key.Split(' ')[0]);
-                Comparer<JsonValue> comparer = Comparer<JsonValue>.Create(Compare);
                 sorted = key.EndsWith(" ASC", StringComparison.OrdinalIgnoreCase)
                     ? sorted.OrderBy(i => i[field], comparer)
                     : sorted.OrderByDescending(i => i[field], comparer);
