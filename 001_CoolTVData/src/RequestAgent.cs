@@ -59,9 +59,8 @@ namespace CoolTVData
       try
       {
         int read = state.streamResponse.EndRead(result);
-        char[] chars = new char[decoder.GetCharCount(state.BufferRead, 0, read, read == 0)];
-        decoder.GetChars(state.BufferRead, 0, read, chars, 0, read == 0);
-        state.requestData.Append(chars);
+        char[] chars = new char[Encoding.UTF8.GetMaxCharCount(read)];
+        state.requestData.Append(chars, 0, decoder.GetChars(state.BufferRead, 0, read, chars, 0, read == 0));
         if (read > 0)
         {
           state.streamResponse.BeginRead(state.BufferRead, 0, state.BufferRead.Length, ReadCallback, state);
