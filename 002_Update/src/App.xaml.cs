@@ -118,7 +118,7 @@ namespace Update
         void CheckVersion()
         {
             LastedUpdateInfo = UpdateInfoReader.SerializerRead(localUpdateInfoFilePath);
-            if (updatePattern == UpdatePattern.ManualDownload)
+            if (updatePattern == UpdatePattern.ManualDownload && LastedUpdateInfo != null)
             {
                 if (LastedUpdateInfo.ForceUpgrade)
                     updatePattern = UpdatePattern.DownloadBackgroup;
