@@ -251,7 +251,7 @@ namespace CoolTVData
                             string.Format(
                             HostHelper.HOST + "/gaea/api/dirs/{0}/search/{1}?page_no={2}",
                             dirId,
-                            key,
+                            Uri.EscapeDataString(key),
                             pageNo,
                             pageSize,
                             year_from,
@@ -264,7 +264,7 @@ namespace CoolTVData
                             string.Format(
                             HostHelper.HOST + "/gaea/api/dirs/{0}/search/{1}?page_no={2}&year_from={4}&year_to={5}",
                             dirId,
-                            key,
+                            Uri.EscapeDataString(key),
                             pageNo,
                             pageSize,
                             year_from,
@@ -280,7 +280,7 @@ namespace CoolTVData
                             string.Format(
                             HostHelper.HOST + "/gaea/api/dirs/{0}/search/{1}?area_type_id={2}&page_no={3}",
                             dirId,
-                            key,
+                            Uri.EscapeDataString(key),
                             area_type_id,
                             pageNo,
                             pageSize,

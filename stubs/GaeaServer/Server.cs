@@ -62,7 +62,7 @@ namespace GaeaServer
             reply.Add("reqId", Guid.NewGuid().ToString("N"));
             try
             {
-                reply.Add("result", Answer(context.Request.Url));
+                reply.Add("result", Answer(new Uri(context.Request.Url, context.Request.RawUrl)));
             }
             catch (Exception e)
             {
