@@ -123,12 +123,13 @@ public class CoolTVDataTests : IClassFixture<CoolTVDataTests.BackEnd>
     }
 
     [Fact]
-    public void GetResourcesByIdOnAReplyLackingAFieldGivesAnEmptyList()
+    public void GetResourcesByIdOnAReplyLackingAFieldGivesAnEmptyListAndAnError()
     {
         ResourceService service = new ResourceService();
         var args = Await<GetListEventArgs<Resource>>(h => service.GetResourcesByIdCompleted += h, () => service.GetResourcesById(9));
         Assert.Empty(args.Result);
-        Assert.Equal(RequestResultStatus.Succeed, args.Status);
+        Assert.NotEqual(RequestResultStatus.Succeed, args.Status);
+        Assert.NotNull(args.Error);
     }
 
     [Fact]

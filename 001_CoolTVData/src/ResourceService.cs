@@ -320,9 +320,8 @@ namespace CoolTVData
         }
 
         /// <summary>
-        /// Builds a one-item list from a single-object reply. If any field fails to parse, the
-        /// exception is swallowed and the list comes back empty with the original status, so an
-        /// empty Result can mean a malformed reply.
+        /// Builds a one-item list from a single-object reply. If any field fails to parse, the list
+        /// comes back empty with status 0 and the exception's message as Error.
         /// </summary>
         private static GetListEventArgs<Resource> GetResource(RequestCompletedEventArgs arg)
         {
@@ -366,7 +365,7 @@ namespace CoolTVData
             }
             catch (Exception e)
             {
-                e.ToString();
+                return new GetListEventArgs<Resource>(null, data, 0, e.Message, arg.Message, arg.ReqId);
             }
             return new GetListEventArgs<Resource>(null, data, arg);
         }
@@ -402,7 +401,7 @@ namespace CoolTVData
 
         /// <summary>
         /// Single-episode counterpart of GetResource; a parse failure also yields an empty list
-        /// rather than an error.
+        /// with status 0 and an error.
         /// </summary>
         private static GetListEventArgs<Episode> GetEpisode(RequestCompletedEventArgs arg)
         {
@@ -429,7 +428,7 @@ namespace CoolTVData
             }
             catch (Exception e)
             {
-                e.ToString();
+                return new GetListEventArgs<Episode>(null, data, 0, e.Message, arg.Message, arg.ReqId);
             }
             return new GetListEventArgs<Episode>(null, data, arg);
         }

@@ -50,7 +50,7 @@ static class Program
             return 2;
         }
         object result = Run(Activator.CreateInstance(service), call, args.Skip(2).ToArray());
-        if (result == null)
+        if (result == null || (int)result.GetType().GetProperty("Status").GetValue(result) != RequestResultStatus.Succeed)
             return Failed();
         object page = result.GetType().GetProperty("PageInfo").GetValue(result);
         if (page != null)
