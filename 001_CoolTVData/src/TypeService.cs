@@ -12,7 +12,7 @@ namespace CoolTVData
   public class TypeService
   {
     #region QueryActionType
-    private EventHandler<GetListEventArgs<ActionType>> mGetActionTypesCompleted;
+    public event EventHandler<GetListEventArgs<ActionType>> GetActionTypesCompleted;
     /// <summary>
     /// pageNo starts at 1 by default and pageSize defaults to 30; neither is range-checked before
     /// being sent.
@@ -23,57 +23,26 @@ namespace CoolTVData
       request.RequestCompleted += (obj, arg) =>
       {
         // With no subscriber the reply is discarded, so subscribe before calling.
-        if (mGetActionTypesCompleted == null)
+        if (GetActionTypesCompleted == null)
         {
           return;
         }
 
         if (arg.Status == RequestResultStatus.Succeed)
         {
-          mGetActionTypesCompleted(this, GetActionTypeResult(arg));
+          GetActionTypesCompleted(this, GetActionTypeResult(arg));
         }
         else
         {
           // A failed request raises the event with null args rather than an empty list, so
           // handlers must check for null.
-          mGetActionTypesCompleted(this, null);
+          GetActionTypesCompleted(this, null);
         }
       };
       // Placeholders are page number, page size, then host, so argument order matters when editing
       // the format.
       string address = string.Format("{2}/gaea/api/action_types?page_no={0}&page_size={1}", pageNo, pageSize, HostHelper.HOST);
       request.Request(address, "GET");
-    }
-    /// <summary>
-    /// Add and remove swap the handler field in a compare-and-swap loop, retrying until no other
-    /// thread changed it in between.
-    /// </summary>
-    public event EventHandler<GetListEventArgs<ActionType>> GetActionTypesCompleted
-    {
-      add
-      {
-        EventHandler<GetListEventArgs<ActionType>> handler = this.mGetActionTypesCompleted;
-        EventHandler<GetListEventArgs<ActionType>> comparand;
-        do
-        {
-          comparand = handler;
-          EventHandler<GetListEventArgs<ActionType>> value2 = (EventHandler<GetListEventArgs<ActionType>>)Delegate.Combine(comparand, value);
-          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<ActionType>>>(ref this.mGetActionTypesCompleted, value2, comparand);
-        }
-        while (handler != comparand);
-      }
-      remove
-      {
-        EventHandler<GetListEventArgs<ActionType>> handler = this.mGetActionTypesCompleted;
-        EventHandler<GetListEventArgs<ActionType>> comparand;
-        do
-        {
-          comparand = handler;
-          EventHandler<GetListEventArgs<ActionType>> value2 = (EventHandler<GetListEventArgs<ActionType>>)Delegate.Remove(comparand, value);
-          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<ActionType>>>(ref this.mGetActionTypesCompleted, value2, comparand);
-        }
-        while (handler != comparand);
-      }
     }
     private static GetListEventArgs<ActionType> GetActionTypeResult(RequestCompletedEventArgs arg)
     {
@@ -102,7 +71,7 @@ namespace CoolTVData
     #endregion QueryActionType
 
     #region QueryAreaType
-    private EventHandler<GetListEventArgs<AreaType>> mGetAreaTypesCompleted;
+    public event EventHandler<GetListEventArgs<AreaType>> GetAreaTypesCompleted;
     /// <summary>
     /// Same paging defaults and null-on-failure contract as GetActionTypes.
     /// </summary>
@@ -111,49 +80,22 @@ namespace CoolTVData
       RequestAgent request = new RequestAgent();
       request.RequestCompleted += (obj, arg) =>
       {
-        if (mGetAreaTypesCompleted == null)
+        if (GetAreaTypesCompleted == null)
         {
           return;
         }
 
         if (arg.Status == RequestResultStatus.Succeed)
         {
-          mGetAreaTypesCompleted(this, GetAreaTypeResult(arg));
+          GetAreaTypesCompleted(this, GetAreaTypeResult(arg));
         }
         else
         {
-          mGetAreaTypesCompleted(this, null);
+          GetAreaTypesCompleted(this, null);
         }
       };
       string address = string.Format("{2}/gaea/api/area_types?page_no={0}&page_size={1}", pageNo, pageSize, HostHelper.HOST);
       request.Request(address, "GET");
-    }
-    public event EventHandler<GetListEventArgs<AreaType>> GetAreaTypesCompleted
-    {
-      add
-      {
-        EventHandler<GetListEventArgs<AreaType>> handler = this.mGetAreaTypesCompleted;
-        EventHandler<GetListEventArgs<AreaType>> comparand;
-        do
-        {
-          comparand = handler;
-          EventHandler<GetListEventArgs<AreaType>> value2 = (EventHandler<GetListEventArgs<AreaType>>)Delegate.Combine(comparand, value);
-          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<AreaType>>>(ref this.mGetAreaTypesCompleted, value2, comparand);
-        }
-        while (handler != comparand);
-      }
-      remove
-      {
-        EventHandler<GetListEventArgs<AreaType>> handler = this.mGetAreaTypesCompleted;
-        EventHandler<GetListEventArgs<AreaType>> comparand;
-        do
-        {
-          comparand = handler;
-          EventHandler<GetListEventArgs<AreaType>> value2 = (EventHandler<GetListEventArgs<AreaType>>)Delegate.Remove(comparand, value);
-          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<AreaType>>>(ref this.mGetAreaTypesCompleted, value2, comparand);
-        }
-        while (handler != comparand);
-      }
     }
     private static GetListEventArgs<AreaType> GetAreaTypeResult(RequestCompletedEventArgs arg)
     {
@@ -177,7 +119,7 @@ namespace CoolTVData
     #endregion QueryAreaType
 
     #region QueryContentType
-    private EventHandler<GetListEventArgs<ContentType>> mGetContentTypesCompleted;
+    public event EventHandler<GetListEventArgs<ContentType>> GetContentTypesCompleted;
     /// <summary>
     /// Same paging defaults and null-on-failure contract as the other type queries.
     /// </summary>
@@ -186,49 +128,22 @@ namespace CoolTVData
       RequestAgent request = new RequestAgent();
       request.RequestCompleted += (obj, arg) =>
       {
-        if (mGetContentTypesCompleted == null)
+        if (GetContentTypesCompleted == null)
         {
           return;
         }
 
         if (arg.Status == RequestResultStatus.Succeed)
         {
-          mGetContentTypesCompleted(this, GetContentTypesResult(arg));
+          GetContentTypesCompleted(this, GetContentTypesResult(arg));
         }
         else
         {
-          mGetContentTypesCompleted(this, null);
+          GetContentTypesCompleted(this, null);
         }
       };
       string address = string.Format("{2}/gaea/api/content_types?page_no={0}&page_size={1}", pageNo, pageSize, HostHelper.HOST);
       request.Request(address, "GET");
-    }
-    public event EventHandler<GetListEventArgs<ContentType>> GetContentTypesCompleted
-    {
-      add
-      {
-        EventHandler<GetListEventArgs<ContentType>> handler = this.mGetContentTypesCompleted;
-        EventHandler<GetListEventArgs<ContentType>> comparand;
-        do
-        {
-          comparand = handler;
-          var value2 = (EventHandler<GetListEventArgs<ContentType>>)Delegate.Combine(comparand, value);
-          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<ContentType>>>(ref this.mGetContentTypesCompleted, value2, comparand);
-        }
-        while (handler != comparand);
-      }
-      remove
-      {
-        EventHandler<GetListEventArgs<ContentType>> handler = this.mGetContentTypesCompleted;
-        EventHandler<GetListEventArgs<ContentType>> comparand;
-        do
-        {
-          comparand = handler;
-          var value2 = (EventHandler<GetListEventArgs<ContentType>>)Delegate.Remove(comparand, value);
-          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<ContentType>>>(ref this.mGetContentTypesCompleted, value2, comparand);
-        }
-        while (handler != comparand);
-      }
     }
     private static GetListEventArgs<ContentType> GetContentTypesResult(RequestCompletedEventArgs arg)
     {
@@ -253,7 +168,7 @@ namespace CoolTVData
     #endregion QueryContentType
 
     #region QueryQualityType
-    private EventHandler<GetListEventArgs<QualityType>> mGetQualityTypesCompleted;
+    public event EventHandler<GetListEventArgs<QualityType>> GetQualityTypesCompleted;
     /// <summary>
     /// Same paging defaults and null-on-failure contract as the other type queries.
     /// </summary>
@@ -262,49 +177,22 @@ namespace CoolTVData
       RequestAgent request = new RequestAgent();
       request.RequestCompleted += (obj, arg) =>
       {
-        if (mGetQualityTypesCompleted == null)
+        if (GetQualityTypesCompleted == null)
         {
           return;
         }
 
         if (arg.Status == RequestResultStatus.Succeed)
         {
-          mGetQualityTypesCompleted(this, GetQualityTypesResult(arg));
+          GetQualityTypesCompleted(this, GetQualityTypesResult(arg));
         }
         else
         {
-          mGetQualityTypesCompleted(this, null);
+          GetQualityTypesCompleted(this, null);
         }
       };
       string address = string.Format("{2}/gaea/api/quality_types?page_no={0}&page_size={1}", pageNo, pageSize, HostHelper.HOST);
       request.Request(address, "GET");
-    }
-    public event EventHandler<GetListEventArgs<QualityType>> GetQualityTypesCompleted
-    {
-      add
-      {
-        EventHandler<GetListEventArgs<QualityType>> handler = this.mGetQualityTypesCompleted;
-        EventHandler<GetListEventArgs<QualityType>> comparand;
-        do
-        {
-          comparand = handler;
-          EventHandler<GetListEventArgs<QualityType>> value2 = (EventHandler<GetListEventArgs<QualityType>>)Delegate.Combine(comparand, value);
-          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<QualityType>>>(ref this.mGetQualityTypesCompleted, value2, comparand);
-        }
-        while (handler != comparand);
-      }
-      remove
-      {
-        EventHandler<GetListEventArgs<QualityType>> handler = this.mGetQualityTypesCompleted;
-        EventHandler<GetListEventArgs<QualityType>> comparand;
-        do
-        {
-          comparand = handler;
-          EventHandler<GetListEventArgs<QualityType>> value2 = (EventHandler<GetListEventArgs<QualityType>>)Delegate.Remove(comparand, value);
-          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<QualityType>>>(ref this.mGetQualityTypesCompleted, value2, comparand);
-        }
-        while (handler != comparand);
-      }
     }
     private static GetListEventArgs<QualityType> GetQualityTypesResult(RequestCompletedEventArgs arg)
     {

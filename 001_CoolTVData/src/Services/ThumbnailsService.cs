@@ -12,7 +12,7 @@ namespace CoolTVData.Services
   /// </summary>
   public class ThumbnailsService
   {
-    private EventHandler<GetListEventArgs<System.Uri>> mGetThumbnailsCompleted;
+    public event EventHandler<GetListEventArgs<System.Uri>> GetThumbnailsCompleted;
     /// <summary>
     /// count is sent as the number query parameter and is not checked here.
     /// </summary>
@@ -23,59 +23,26 @@ namespace CoolTVData.Services
       {
         // Nobody subscribed at completion time, so the reply is dropped, even if handlers are
         // attached later.
-        if (mGetThumbnailsCompleted == null)
+        if (GetThumbnailsCompleted == null)
         {
           return;
         }
 
         if (arg.Status == RequestResultStatus.Succeed)
         {
-          mGetThumbnailsCompleted(this, GetResult(arg));
+          GetThumbnailsCompleted(this, GetResult(arg));
         }
         else
         {
           // On any status other than Succeed, subscribers get null event args, so handlers must
           // test for null before reading the list.
-          mGetThumbnailsCompleted(this, null);
+          GetThumbnailsCompleted(this, null);
         }
       };
       // Placeholder {1} is the host and {0} the count, so the host leads the path even though it
       // is the second argument.
       string address = string.Format("{1}/gaea/api/resources/thumbnails?number={0}", count, HostHelper.HOST);
       request.Request(address, "GET");
-    }
-    /// <summary>
-    /// Custom accessors update the handler field with a compare-and-swap loop so concurrent add or
-    /// remove calls never lose a subscription.
-    /// </summary>
-    public event EventHandler<GetListEventArgs<System.Uri>> GetThumbnailsCompleted
-    {
-      add
-      {
-        EventHandler<GetListEventArgs<System.Uri>> handler = this.mGetThumbnailsCompleted;
-        EventHandler<GetListEventArgs<System.Uri>> comparand;
-        do
-        {
-          comparand = handler;
-          EventHandler<GetListEventArgs<System.Uri>> value2 = (EventHandler<GetListEventArgs<System.Uri>>)Delegate.Combine(comparand, value);
-          // If another thread changed the field after it was read, the exchange fails and the loop
-          // retries with the newer delegate.
-          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<System.Uri>>>(ref this.mGetThumbnailsCompleted, value2, comparand);
-        }
-        while (handler != comparand);
-      }
-      remove
-      {
-        EventHandler<GetListEventArgs<System.Uri>> handler = this.mGetThumbnailsCompleted;
-        EventHandler<GetListEventArgs<System.Uri>> comparand;
-        do
-        {
-          comparand = handler;
-          EventHandler<GetListEventArgs<System.Uri>> value2 = (EventHandler<GetListEventArgs<System.Uri>>)Delegate.Remove(comparand, value);
-          handler = System.Threading.Interlocked.CompareExchange<EventHandler<GetListEventArgs<System.Uri>>>(ref this.mGetThumbnailsCompleted, value2, comparand);
-        }
-        while (handler != comparand);
-      }
     }
     /// <summary>
     /// Get thumbnail uris from result.
