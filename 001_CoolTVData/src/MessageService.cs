@@ -10,10 +10,9 @@ namespace CoolTVData
     public class MessageService
     {
         /// <summary>
-        /// Epoch for server timestamps. 0x7b2 is 1970, so the epoch is 1 Jan 1970 with DateTimeKind
-        /// unspecified, not UTC.
+        /// Epoch for server timestamps: 1 Jan 1970 with DateTimeKind unspecified, not UTC.
         /// </summary>
-        private static DateTime startTime = new DateTime(0x7b2, 1, 1);
+        private static DateTime startTime = new DateTime(1970, 1, 1);
 
         public event EventHandler<GetListEventArgs<Message>> GetMessagesCompleted;
 
@@ -39,7 +38,7 @@ namespace CoolTVData
                 // The response is dropped when nobody is subscribed, so subscribe before calling.
                 if (this.GetMessagesCompleted != null)
                 {
-                    if (arg.Status == 1)
+                    if (arg.Status == RequestResultStatus.Succeed)
                     {
                         this.GetMessagesCompleted(this, GetMessageResult(arg));
                     }
@@ -67,7 +66,7 @@ namespace CoolTVData
             {
                 if (this.GetNotificationCompleted != null)
                 {
-                    if (arg.Status == 1)
+                    if (arg.Status == RequestResultStatus.Succeed)
                     {
                         this.GetNotificationCompleted(this, GetNotifyResult(arg));
                     }

@@ -33,9 +33,9 @@ namespace CoolTVData
                 {
                     return;
                 }
-                // Only status 1 is parsed; any other status raises the event with null args, so
+                // Only Succeed is parsed; any other status raises the event with null args, so
                 // handlers must check for null before reading Status or Result.
-                if (1 == arg.Status)
+                if (arg.Status == RequestResultStatus.Succeed)
                     LocalHandler(this, GetResourceResult(arg));
                 else
                     LocalHandler(this, null);
@@ -123,7 +123,7 @@ namespace CoolTVData
                 {
                     return;
                 }
-                if (1 == arg.Status)
+                if (arg.Status == RequestResultStatus.Succeed)
                     LocalHandler(this, GetEpisodeResult(arg));
                 else
                     LocalHandler(this, null);
@@ -177,7 +177,7 @@ namespace CoolTVData
                 {
                     return;
                 }
-                if (1 == arg.Status)
+                if (arg.Status == RequestResultStatus.Succeed)
                     LocalHandler(this, GetEpisodeUrlResult(arg));
                 else
                     LocalHandler(this, null);
@@ -234,7 +234,7 @@ namespace CoolTVData
                 {
                     return;
                 }
-                if (1 == arg.Status)
+                if (arg.Status == RequestResultStatus.Succeed)
                     LocalHandler(this, GetResourceResult(arg));
                 else
                     LocalHandler(this, null);
@@ -308,7 +308,7 @@ namespace CoolTVData
                 {
                     return;
                 }
-                if (1 == arg.Status)
+                if (arg.Status == RequestResultStatus.Succeed)
                     LocalHandler(this, GetResource(arg));
                 else
                     LocalHandler(this, null);
@@ -386,7 +386,7 @@ namespace CoolTVData
                 {
                     return;
                 }
-                if (1 == arg.Status)
+                if (arg.Status == RequestResultStatus.Succeed)
                     LocalHandler(this, GetEpisode(arg));
                 else
                     LocalHandler(this, null);
