@@ -21,7 +21,7 @@ namespace CoolTVData
             if (BrowserTypes == null)
                 return "unkown";
 
-            string type = GetUserAgent1();
+            string type = GetBrowserTypeName();
 
             // The out-of-browser app maps to "0" without checking the list.
             if (type == "OOB")
@@ -40,7 +40,7 @@ namespace CoolTVData
 
         }
 
-        private static string GetUserAgent1()
+        private static string GetBrowserTypeName()
         {
             if (!Application.Current.IsRunningOutOfBrowser)
             {
@@ -49,8 +49,7 @@ namespace CoolTVData
                     string version = HtmlPage.BrowserInformation.ProductVersion;
                     // Only the first character of the version is taken. For example, "8.0" gives
                     // "IE8".
-                    string ver = "IE" + version[0];
-                    return ver;
+                    return "IE" + version[0];
                 }
                 else
                 {
@@ -70,7 +69,7 @@ namespace CoolTVData
             if (OSTypes == null)
                 return "2";
 
-            string name = GetOsName1();
+            string name = GetOsTypeName();
             foreach (var item in OSTypes)
             {
                 if (item.Name == name)
@@ -81,10 +80,9 @@ namespace CoolTVData
             return "0";
         }
 
-        private static string GetOsName1()
+        private static string GetOsTypeName()
         {
             string type = System.Environment.OSVersion.Platform.ToString();
-            string version = System.Environment.OSVersion.Version.ToString();
             if (type == "Win32NT")
             {
                 // Any major version above 5 is reported as "windows 7". For example, 6.0 and 6.1
