@@ -102,9 +102,9 @@ namespace Update
             File.Move(localUpdateInfoFilePathTemp, localUpdateInfoFilePath);
             CheckVersion();
         }
-        string CreateTempDownloadFileName(string fileNmae)
+        string CreateTempDownloadFileName(string fileName)
         {
-            return fileNmae + TempFileExtension;
+            return fileName + TempFileExtension;
         }
 
         public static void KillMainProcess()
@@ -252,16 +252,16 @@ namespace Update
             var allFile = GetAllFiles(FolderList);
             foreach (var res in allFile)
             {
-                string stringFileName = res.Substring(TempDownloadFolder.Length, res.Length - TempDownloadFolder.Length);
-                string str2 = Environment.CurrentDirectory + stringFileName;
-                if (File.Exists(str2))
-                    File.Delete(str2);
+                string relativeFileName = res.Substring(TempDownloadFolder.Length, res.Length - TempDownloadFolder.Length);
+                string targetFileName = Environment.CurrentDirectory + relativeFileName;
+                if (File.Exists(targetFileName))
+                    File.Delete(targetFileName);
                 else
                 {
-                    if (!Directory.Exists(Path.GetDirectoryName(str2)))
-                        Directory.CreateDirectory(Path.GetDirectoryName(str2));
+                    if (!Directory.Exists(Path.GetDirectoryName(targetFileName)))
+                        Directory.CreateDirectory(Path.GetDirectoryName(targetFileName));
                 }
-                File.Move(res, str2);
+                File.Move(res, targetFileName);
             }
             Directory.Delete(TempDownloadFolder, true);
             currentVersion = LastedUpdateInfo.LastedAvailableVerssion;

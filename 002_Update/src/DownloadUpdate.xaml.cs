@@ -125,10 +125,9 @@ namespace Update
             App.UpdateClient.CancelAsync();
             Close();
         }
-        string CreateTempDownloadFileName(string dwonloadAdress)
+        string CreateTempDownloadFileName(string fileName)
         {
-            string ext = TempFolder + "\\Temp.zip";
-            return ext + App.TempFileExtension;
+            return TempFolder + "\\Temp.zip" + App.TempFileExtension;
         }
         string RemoveTempDownloadFileExtension(string tempDownloadFile)
         {

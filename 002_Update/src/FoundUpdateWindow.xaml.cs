@@ -15,7 +15,7 @@ namespace Update
         public FoundUpdateWindow()
         {
             InitializeComponent();
-            btnCnacel.Click += new RoutedEventHandler(btnCnacel_Click);
+            btnCancel.Click += new RoutedEventHandler(btnCancel_Click);
             btnDownload.Click += new RoutedEventHandler(btnDownload_Click);
         }
 
@@ -25,7 +25,7 @@ namespace Update
             Hide();
         }
 
-        void btnCnacel_Click(object sender, RoutedEventArgs e)
+        void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             Download = false;
             Hide();

@@ -35,24 +35,24 @@ namespace Update.Relation
             }
         }
 
-        private static void GenerateXml(UpdateInfo updateInfo,string fileMame)
+        private static void GenerateXml(UpdateInfo updateInfo,string fileName)
         {
-            CreateDirectory(fileMame);
+            CreateDirectory(fileName);
             XmlSerializer serializer = new XmlSerializer(typeof(UpdateInfo));           
             // false overwrites rather than appends, and UTF-8 matches what ReadXml expects.
-            using (TextWriter writer = new StreamWriter(fileMame, false, Encoding.UTF8))
+            using (TextWriter writer = new StreamWriter(fileName, false, Encoding.UTF8))
             {
                 serializer.Serialize(writer, updateInfo);
             }           
         }
 
 
-        private static void GenerateBinary(UpdateInfo updateInfo, string fileMame)
+        private static void GenerateBinary(UpdateInfo updateInfo, string fileName)
         {
-            CreateDirectory(fileMame);
+            CreateDirectory(fileName);
             IFormatter formatter = new BinaryFormatter();
             // FileMode.Create truncates, and FileShare.None blocks readers until the write ends.
-            using (Stream stream = new FileStream(fileMame, FileMode.Create, FileAccess.Write, FileShare.None))
+            using (Stream stream = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.None))
             {
                 formatter.Serialize(stream, updateInfo);
             }

@@ -62,7 +62,7 @@ namespace Update.Relation
         static UpdateInfo ReadXml(string fileName)
         {
             UpdateInfo info = null;
-            XmlSerializer serizlizer = new XmlSerializer(typeof(UpdateInfo));
+            XmlSerializer serializer = new XmlSerializer(typeof(UpdateInfo));
             XmlReaderSettings settings = new XmlReaderSettings();
             // DTDs are rejected and external resources are not resolved while reading the file.
             settings.DtdProcessing = DtdProcessing.Prohibit;
@@ -72,7 +72,7 @@ namespace Update.Relation
                 using (Stream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                 using (XmlReader reader = XmlReader.Create(stream, settings))
                 {
-                    info = serizlizer.Deserialize(reader) as UpdateInfo;
+                    info = serializer.Deserialize(reader) as UpdateInfo;
                 }
             }
             catch
